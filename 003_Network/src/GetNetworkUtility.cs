@@ -1,0 +1,196 @@
+using System;
+using System.Net.NetworkInformation;
+using System.Diagnostics;
+
+namespace Network
+{
+    public class GetNetworkUtility
+    {
+        private const int TimerInterval = 2000;
+        private const int TimerIntervalInSeconds = 2;
+        public static int detectcn = 0;                          // Chỉ số card mạng đang được sử dụng
+        private static long bytesRX = -1;              // Byte nhận data
+        private static long bytesTX = -1;              // Byte gửi data
+        private static NetworkInterface[] interfaces;        // card mạng
+        static readonly string[] SizeSuffixes =
+                   { "Bps", "KBps", "MBps", "GBps", "TBps", "PBps", "EBps", "ZBps", "YBps" };
+
+        // Khởi tạo card mạng
+        public static void speedInit()
+        {
+            try
+            {
+                // Reset so that calling speedInit again rescans from the first adapter.
+                detectcn = 0;
+
+                // NetworkIsAvalibe
+                if (NetworkInterface.GetIsNetworkAvailable())
+                {
+                    // Get all card mạng
+                    interfaces = NetworkInterface.GetAllNetworkInterfaces();
+
+                    //Xác định card mạng đang được sử dụng
+                    foreach (NetworkInterface net in interfaces)
+                    {
+                        // check status card đang được sử dụng
+                        if (net.OperationalStatus == OperationalStatus.Up)
+                        {
+                            //check type 
+                            if (net.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 || net.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
+                            {
+                                //check Statistics
+                                IPv4InterfaceStatistics statistics = net.GetIPv4Statistics();
+
+                                //Card đã nhận và gửi data
+                                if ((statistics.BytesReceived > 0) && (statistics.BytesSent > 0))
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        // Runs only when the adapter is not picked, so after the loop detectcn is
+                        // the index of the chosen adapter. If none qualifies it ends up equal to
+                        // interfaces.Length.
+                        detectcn++;
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("speedInit Exception, " + ex.Message);
+
+            }
+        }
+
+        // Define size
+        private static void FormatSpeed(long value, ref int size, ref string unit, int decimalPlaces = 0)
+        {
+            // See how many decimal(thập phân) places are allowed
+            if (decimalPlaces < 0) { throw new ArgumentOutOfRangeException("decimalPlaces"); }
+
+            // check neg value
+            if (value < 0) { FormatSpeed(-value, ref size, ref unit, decimalPlaces); size = -size; return; }
+
+
+            // check value = 0
+            if (value == 0) { size = 0; unit = SizeSuffixes[0]; return; }
+
+
+            // Xác định đơn vị đo lường
+            int mag = (int)Math.Log(value, 1024);
+            // 1L << (mag * 10) is 1024^mag. For 1,536,000 B/s, mag is 2 and the adjusted size is
+            // about 1.46, shown in MBps.
+            decimal adjustedSize = (decimal)value / (1L << (mag * 10));
+
+            // Rolls up to the next unit when the rounded value would reach 1000. For example,
+            // 1,023,900 B/s is 999.9 KBps, which rounds to 1000, so it becomes about 0.98 MBps.
+            if (Math.Round(adjustedSize, decimalPlaces) >= 1000)
+            {
+                mag += 1;
+                adjustedSize /= 1024;
+            }
+
+            // The cast truncates any fraction, whatever decimalPlaces is.
+            size = (int)adjustedSize;
+
+            unit = SizeSuffixes[mag];
+        }
+
+        // Get data card mạng
+        public void GetNetwork(out double dataSent, out double dataReceived)
+        {
+            dataSent = 0;
+            dataReceived = 0;
+
+            int out1 = 0;
+            string out2 = SizeSuffixes[0];
+            int out3 = 0;
+            string out4 = SizeSuffixes[0];
+
+            try
+            {
+                // Uses the adapter index that speedInit picked.
+                IPv4InterfaceStatistics statistics = interfaces[detectcn].GetIPv4Statistics();
+
+                // false if first time get data
+                if (bytesTX != -1)
+                {
+                    //Calculate data sent/2s
+                    FormatSpeed((statistics.BytesSent - bytesTX) / TimerIntervalInSeconds, ref out1, ref out2, 0);
+                    // Only the number is returned. Its unit, held in out2, is dropped.
+                    dataSent = out1;
+
+                    //Calculate data recive/2s
+                    FormatSpeed((statistics.BytesReceived - bytesRX) / TimerIntervalInSeconds, ref out3, ref out4, 0);
+                    dataReceived = out3;
+                }
+
+                // save data
+                bytesTX = statistics.BytesSent;
+                bytesRX = statistics.BytesReceived;
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("IPv4InterfaceStatistics Exception, " + ex.Message);
+            }
+        }
+
+        // Sử dụng hàm này để xác định tổng data sent, recieve
+        public void GetNetworkUsage(out double utilization, out double dataSent, out double dataReceived)
+        {
+            utilization = 0.0;
+            dataSent = 0;
+            dataReceived = 0;
+
+            //Get card mạng
+            NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
+
+            //Xác định card mạng đang được sử dụng
+            foreach (NetworkInterface ni in interfaces)
+            {
+                //Lấy status của card mạng
+                if (ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
+                ni.NetworkInterfaceType != NetworkInterfaceType.Tunnel && !ni.Description.Contains("Hyper-V"))
+                {
+                    //Get phần trăm data chạy qua card mạng, dataSent, dataReceived
+                    utilization = GetNetworkUtilization(ni.Description, out dataSent, out dataReceived);
+                }
+            }
+        }
+        // Tính % băng thông card mạng đang sử dụng
+        public static double GetNetworkUtilization(String networkCard, out double dataSent, out double dataReceived)
+        {
+            // These replacements turn the adapter description into the form used for performance
+            // counter instance names.
+            networkCard = networkCard.Replace("\\", "_");
+            networkCard = networkCard.Replace("/", "_");
+            networkCard = networkCard.Replace("(", "[");
+            networkCard = networkCard.Replace(")", "]");
+            networkCard = networkCard.Replace("#", "_");
+            PerformanceCounter nc = new PerformanceCounter("Network Interface", "Current Bandwidth", networkCard);                    //NIC bandwidth
+            float bandwidth = nc.NextValue();
+            PerformanceCounter pcSent = new PerformanceCounter("Network Interface", "Bytes Sent/sec", networkCard);                   //Sent bytes per second
+            PerformanceCounter pcRecv = new PerformanceCounter("Network Interface", "Bytes Received/sec", networkCard);               //Received bytes per second
+
+            float sentRate = 0;
+            float recvRate = 0;
+            // Ten samples are summed. The result is later divided by 10 to give an average.
+            for (int i = 0; i < 10; i++)
+            {
+                sentRate = sentRate + pcSent.NextValue();
+                recvRate = recvRate + pcRecv.NextValue();
+            }
+
+            // Both outputs are the ten-sample sums in bytes/s, not averages.
+            dataSent = (double)sentRate;
+            dataReceived = (double)recvRate;
+
+            // Multiplying by 8 turns bytes into bits to match Current Bandwidth in bits/s. For
+            // example, a sum of 1,250,000 B gives an average of 1,000,000 bit/s, which on a
+            // 100,000,000 bit/s link is 1%.
+            return (8 * (dataSent + dataReceived) / (bandwidth * 10) * 100);
+        }
+    }
+}
