@@ -6,7 +6,7 @@ namespace Network
 {
     public class GetNetworkUtility
     {
-        private const int TimerInterval = 2000;
+        public const int TimerInterval = 2000;
         private const int TimerIntervalInSeconds = 2;
         public static int detectcn = 0;                          // Chỉ số card mạng đang được sử dụng
         private static long bytesRX = -1;              // Byte nhận data
@@ -91,8 +91,7 @@ namespace Network
                 adjustedSize /= 1024;
             }
 
-            // The cast truncates any fraction, whatever decimalPlaces is.
-            size = (int)adjustedSize;
+            size = (int)Math.Round(adjustedSize, decimalPlaces);
 
             unit = SizeSuffixes[mag];
         }

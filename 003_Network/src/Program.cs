@@ -12,12 +12,14 @@ namespace Network
             double usageSent = 0;
             double usageReceive = 0;
 
-            // Without a prior speedInit, interfaces has not been filled.
+            GetNetworkUtility.speedInit();
             GetNetworkUtility CountNetwork = new GetNetworkUtility();
 
             //Lay gia tri dtsend, dtrecv
             CountNetwork.GetNetwork(out dtSent, out dtReceive);
-            // On a first call these are always 0, because GetNetwork only records the baseline.
+            System.Threading.Thread.Sleep(GetNetworkUtility.TimerInterval);
+            CountNetwork.GetNetwork(out dtSent, out dtReceive);
+            CountNetwork.GetNetworkUsage(out _, out usageSent, out usageReceive);
             Console.WriteLine("{0}", dtSent);
             Console.WriteLine("{0}", dtReceive);
 
