@@ -79,8 +79,7 @@ namespace CheckUpdate
 
         public Update()
         {
-            
-
+            AppReg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constant.prefKey, true);
         }
 
         public bool Check()
