@@ -68,6 +68,12 @@ namespace Tests
                     Assert.Equal("http://ota.example/download/OtaAgent_1.10.0.0_20190915_win10_x64.exe", update.NewURL);
                     Assert.InRange(DateTime.Parse(key.GetValue("NextCheckTime").ToString()), DateTime.Now.AddDays(3).AddMinutes(-1), DateTime.Now.AddDays(3));
                     Assert.Equal("True", key.GetValue("NewerVersionExist"));
+
+                    // Windows 7 has no CurrentMajorVersionNumber; its ProductName tells the os.
+                    Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion", true).DeleteValue("CurrentMajorVersionNumber");
+                    Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", "Windows 7 Professional");
+                    Assert.False(update.OnlineCheck());
+                    Assert.Equal("OtaAgent_1.1.0.0_20181201", update.NewVer);
                 }
                 finally
                 {
@@ -87,12 +93,13 @@ namespace Tests
         }
 
         [Fact]
-        public void OnlineCheckWithTheServerOutOfReachFallsBackToAnEmptyAnswer()
+        public void CheckWithTheServerOutOfReachFindsNoNewerVersion()
         {
-            Prepare(DateTime.Now.ToString(), FreePort());
+            RegistryKey key = Prepare(DateTime.Now.AddDays(-1).ToString(), FreePort());
             var update = new Update();
 
-            Assert.True(update.OnlineCheck());
+            Assert.False(update.Check());
+            Assert.Equal("False", key.GetValue("NewerVersionExist"));
             Assert.Null(update.NewVer);
             Assert.Null(update.NewURL);
         }

@@ -16,7 +16,8 @@ namespace CheckUpdate
         {
           get
           {
-                object v = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null);
+                object v = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null)
+                    ?? Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "ProductName", null);//before Windows 10, e.g. "Windows 7 Professional"
                 if (v != null)
                     if (v.ToString().Contains("10"))
                         return ("win10");
@@ -84,7 +85,7 @@ namespace CheckUpdate
 
         public bool Check()
         {
-            AppReg = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constant.prefKey, true);
+            AppReg = AppReg ?? Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constant.prefKey, true);
 
             var nextCheck = new Object();
             var newVer = new Object();
@@ -136,6 +137,7 @@ namespace CheckUpdate
             {
                 List = new Item(); 
             }
+            client.Dispose();
            
 
             newURL = List.url;
@@ -148,7 +150,7 @@ namespace CheckUpdate
             AppReg.SetValue("NextCheckTime", DateTime.Now.AddDays(int.Parse(checkInterval.ToString())));
 
 
-            return versioncompare(myver.ToString(), List.version);
+            return List.version != null && versioncompare(myver.ToString(), List.version);
         }
 
 
