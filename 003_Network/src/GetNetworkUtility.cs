@@ -117,12 +117,12 @@ namespace Network
                 {
                     //Calculate data sent/2s
                     FormatSpeed((statistics.BytesSent - bytesTX) / TimerIntervalInSeconds, ref out1, ref out2, 0);
-                    // Only the number is returned. Its unit, held in out2, is dropped.
-                    dataSent = out1;
+                    // The number in its unit (out2), turned back into bytes/s.
+                    dataSent = out1 * Math.Pow(1024, Array.IndexOf(SizeSuffixes, out2));
 
                     //Calculate data recive/2s
                     FormatSpeed((statistics.BytesReceived - bytesRX) / TimerIntervalInSeconds, ref out3, ref out4, 0);
-                    dataReceived = out3;
+                    dataReceived = out3 * Math.Pow(1024, Array.IndexOf(SizeSuffixes, out4));
                 }
 
                 // save data
@@ -149,12 +149,15 @@ namespace Network
             //Xác định card mạng đang được sử dụng
             foreach (NetworkInterface ni in interfaces)
             {
+                double sent, received;
                 //Lấy status của card mạng
                 if (ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback &&
                 ni.NetworkInterfaceType != NetworkInterfaceType.Tunnel && !ni.Description.Contains("Hyper-V"))
                 {
                     //Get phần trăm data chạy qua card mạng, dataSent, dataReceived
-                    utilization = GetNetworkUtilization(ni.Description, out dataSent, out dataReceived);
+                    utilization += GetNetworkUtilization(ni.Description, out sent, out received);
+                    dataSent += sent;
+                    dataReceived += received;
                 }
             }
         }
@@ -172,24 +175,31 @@ namespace Network
             float bandwidth = nc.NextValue();
             PerformanceCounter pcSent = new PerformanceCounter("Network Interface", "Bytes Sent/sec", networkCard);                   //Sent bytes per second
             PerformanceCounter pcRecv = new PerformanceCounter("Network Interface", "Bytes Received/sec", networkCard);               //Received bytes per second
+            // The first read of a rate counter only starts it and answers 0.
+            pcSent.NextValue();
+            pcRecv.NextValue();
 
             float sentRate = 0;
             float recvRate = 0;
-            // Ten samples are summed. The result is later divided by 10 to give an average.
+            // Ten samples, one each tenth of TimerInterval, are summed and then divided by 10 to give an average.
             for (int i = 0; i < 10; i++)
             {
+                System.Threading.Thread.Sleep(TimerInterval / 10);
                 sentRate = sentRate + pcSent.NextValue();
                 recvRate = recvRate + pcRecv.NextValue();
             }
 
-            // Both outputs are the ten-sample sums in bytes/s, not averages.
-            dataSent = (double)sentRate;
-            dataReceived = (double)recvRate;
+            // Both outputs are the ten-sample averages in bytes/s.
+            dataSent = (double)sentRate / 10;
+            dataReceived = (double)recvRate / 10;
+            nc.Dispose();
+            pcSent.Dispose();
+            pcRecv.Dispose();
 
             // Multiplying by 8 turns bytes into bits to match Current Bandwidth in bits/s. For
-            // example, a sum of 1,250,000 B gives an average of 1,000,000 bit/s, which on a
+            // example, an average of 125,000 B/s is 1,000,000 bit/s, which on a
             // 100,000,000 bit/s link is 1%.
-            return (8 * (dataSent + dataReceived) / (bandwidth * 10) * 100);
+            return (8 * (dataSent + dataReceived) / bandwidth * 100);
         }
     }
 }
