@@ -33,10 +33,12 @@ namespace Tests
             bool sending = true;
             var sender = new Thread(() =>
             {
+                var datagram = new byte[1000];
+                var far = new IPEndPoint(IPAddress.Parse("10.211.0.2"), 9);
                 using (var udp = new UdpClient())
                     while (Volatile.Read(ref sending))
                     {
-                        udp.Send(new byte[1000], 1000, new IPEndPoint(IPAddress.Parse("10.211.0.2"), 9));
+                        udp.Send(datagram, datagram.Length, far);
                         Thread.Sleep(1);
                     }
             });
