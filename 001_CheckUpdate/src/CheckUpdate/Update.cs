@@ -76,7 +76,7 @@ namespace CheckUpdate
 
 
         }
-        private Item List { get; set; }
+        private Item Latest { get; set; }
 
         public Update()
         {
@@ -87,16 +87,14 @@ namespace CheckUpdate
         {
             AppReg = AppReg ?? Microsoft.Win32.Registry.CurrentUser.OpenSubKey(Constant.prefKey, true);
 
-            var nextCheck = new Object();
-            var newVer = new Object();
             bool result = false;
             if(AppReg.GetValue("NextCheckTime") != null && AppReg.GetValue("NextCheckTime").ToString() == "2018/02/08 00:00:00")
             {
                 AppReg.SetValue("NextCheckTime", DateTime.Now.AddDays(7).ToString());
             }
-            nextCheck = AppReg.GetValue("NextCheckTime") ?? DateTime.Now.ToString();
+            var nextCheck = AppReg.GetValue("NextCheckTime") ?? DateTime.Now.ToString();
 
-            newVer = AppReg.GetValue("NewerVersionExist") ?? true;//when check if OTA exists, record the status to registry
+            var newVer = AppReg.GetValue("NewerVersionExist") ?? true;//when check if OTA exists, record the status to registry
 
 
             if (Boolean.Parse(newVer.ToString()) == true)
@@ -121,36 +119,33 @@ namespace CheckUpdate
             if (Sn == null)
                 Sn = "";
 
-            bool isCommercial = Constant.isCommercialVersion == true ? true : false ;
-
-
-            var url = string.Format(Constant.otaDomain + "/api/agent/list?os={0}&os_type={1}&rand={2}&myver={3}&sn={4}&agent_type={5}", this.os, os_type, DateTime.Now.ToString("yyyyMMddHHmmss"), myver, Sn, isCommercial == true ? 1 : 0);
+            var url = string.Format(Constant.otaDomain + "/api/agent/list?os={0}&os_type={1}&rand={2}&myver={3}&sn={4}&agent_type={5}", this.os, os_type, DateTime.Now.ToString("yyyyMMddHHmmss"), myver, Sn, Constant.isCommercialVersion ? 1 : 0);
 
             WebClient client = new WebClient();
 
             try
             {
                  var Datas = client.DownloadData(url);
-                 List = (new JavaScriptSerializer()).Deserialize<Item>((System.Text.Encoding.UTF8.GetString(Datas)));
+                 Latest = (new JavaScriptSerializer()).Deserialize<Item>((System.Text.Encoding.UTF8.GetString(Datas)));
             }
             catch
             {
-                List = new Item(); 
+                Latest = new Item(); 
             }
             client.Dispose();
            
 
-            newURL = List.url;
+            newURL = Latest.url;
 
 
-            NewVer = List.version;
+            NewVer = Latest.version;
 
             var checkInterval = AppReg.GetValue("CheckInterval") ?? "7";
 
             AppReg.SetValue("NextCheckTime", DateTime.Now.AddDays(int.Parse(checkInterval.ToString())));
 
 
-            return List.version != null && versioncompare(myver.ToString(), List.version);
+            return Latest.version != null && versioncompare(myver.ToString(), Latest.version);
         }
 
 
