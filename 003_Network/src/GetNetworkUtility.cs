@@ -102,10 +102,10 @@ namespace Network
             dataSent = 0;
             dataReceived = 0;
 
-            int out1 = 0;
-            string out2 = SizeSuffixes[0];
-            int out3 = 0;
-            string out4 = SizeSuffixes[0];
+            int sentSize = 0;
+            string sentUnit = SizeSuffixes[0];
+            int receivedSize = 0;
+            string receivedUnit = SizeSuffixes[0];
 
             try
             {
@@ -116,13 +116,13 @@ namespace Network
                 if (bytesTX != -1)
                 {
                     //Calculate data sent/2s
-                    FormatSpeed((statistics.BytesSent - bytesTX) / TimerIntervalInSeconds, ref out1, ref out2, 0);
-                    // The number in its unit (out2), turned back into bytes/s.
-                    dataSent = out1 * Math.Pow(1024, Array.IndexOf(SizeSuffixes, out2));
+                    FormatSpeed((statistics.BytesSent - bytesTX) / TimerIntervalInSeconds, ref sentSize, ref sentUnit, 0);
+                    // The number in its unit, turned back into bytes/s.
+                    dataSent = sentSize * Math.Pow(1024, Array.IndexOf(SizeSuffixes, sentUnit));
 
                     //Calculate data recive/2s
-                    FormatSpeed((statistics.BytesReceived - bytesRX) / TimerIntervalInSeconds, ref out3, ref out4, 0);
-                    dataReceived = out3 * Math.Pow(1024, Array.IndexOf(SizeSuffixes, out4));
+                    FormatSpeed((statistics.BytesReceived - bytesRX) / TimerIntervalInSeconds, ref receivedSize, ref receivedUnit, 0);
+                    dataReceived = receivedSize * Math.Pow(1024, Array.IndexOf(SizeSuffixes, receivedUnit));
                 }
 
                 // save data
