@@ -110,7 +110,7 @@ namespace Tests
                 utility.GetNetwork(out _, out _);
                 Thread.Sleep(GetNetworkUtility.TimerInterval);
                 utility.GetNetwork(out double dataSent, out _);
-                double expected = (SentBy("tkA0") - before) / 2.0;
+                double expected = (SentBy("tkA0") - before) / (GetNetworkUtility.TimerInterval / 1000.0);
 
                 Assert.InRange(dataSent, expected / 2, expected * 1.5);
             });
